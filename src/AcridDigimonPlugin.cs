@@ -8,7 +8,6 @@ using MonoMod.RuntimeDetour;
 using MonoMod.RuntimeDetour.HookGen;
 
 using BepInEx;
-using BepInEx.Configuration;
 
 using RoR2;
 
